@@ -476,7 +476,7 @@ namespace FentaTra
 
                     try
                     {
-                        xmlser.Serialize(stream, dummy);
+                        dummy = (T)xmlser.Deserialize(stream);
 
                         this.data = dummy;
 

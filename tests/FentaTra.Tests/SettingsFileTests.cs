@@ -115,6 +115,23 @@ namespace FentaTra.Tests
         }
 
         [Fact]
+        public void ReplaceTakesTheDataFromTheBytes()
+        {
+            string file = TempFile("settings.xml");
+            FentaTra<Sample> source = new FentaTra<Sample>(file);
+            source.Data = Changed();
+            source.Write();
+
+            FentaTra<Sample> settings = new FentaTra<Sample>(TempFile("other.xml"));
+            Assert.True(settings.Replace(File.ReadAllBytes(file)));
+            Assert.Equal("changed", settings.Data.Name);
+            Assert.Equal(5, settings.Data.Level.Value);
+
+            Assert.False(settings.Replace(new byte[] { 1, 2, 3 }));
+            Assert.NotNull(settings.ErrorMessage);
+        }
+
+        [Fact]
         public void EncryptedFileIsNotPlainXmlAndReadsBack()
         {
             string file = TempFile("secret.xml");
