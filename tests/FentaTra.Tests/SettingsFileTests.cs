@@ -51,6 +51,14 @@ namespace FentaTra.Tests
             return new Sample { Name = "changed", Colour = new SerializableColor(Color.Red), Level = new SsType<int>(true, 5) };
         }
 
+        private static string ChangedFile()
+        {
+            FentaTra<Sample> settings = new FentaTra<Sample>(TempFile("changed.xml"));
+            settings.Data = Changed();
+            settings.Write();
+            return settings.FileName;
+        }
+
         [Fact]
         public void XmlFileIsCreatedWrittenAndReadBack()
         {
@@ -84,12 +92,7 @@ namespace FentaTra.Tests
         [Fact]
         public void CheckThatFailsGivesDefaults()
         {
-            string file = TempFile("settings.xml");
-            FentaTra<Sample> settings = new FentaTra<Sample>(file);
-            settings.Data = Changed();
-            settings.Write();
-
-            Assert.Equal("default", new RejectingSettings(file).Data.Name);
+            Assert.Equal("default", new RejectingSettings(ChangedFile()).Data.Name);
         }
 
         [Fact]
@@ -117,13 +120,8 @@ namespace FentaTra.Tests
         [Fact]
         public void ReplaceTakesTheDataFromTheBytes()
         {
-            string file = TempFile("settings.xml");
-            FentaTra<Sample> source = new FentaTra<Sample>(file);
-            source.Data = Changed();
-            source.Write();
-
             FentaTra<Sample> settings = new FentaTra<Sample>(TempFile("other.xml"));
-            Assert.True(settings.Replace(File.ReadAllBytes(file)));
+            Assert.True(settings.Replace(File.ReadAllBytes(ChangedFile())));
             Assert.Equal("changed", settings.Data.Name);
             Assert.Equal(5, settings.Data.Level.Value);
 
