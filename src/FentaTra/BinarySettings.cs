@@ -111,7 +111,7 @@ namespace FentaTra
                         byte[] arrBinary = System.IO.File.ReadAllBytes(this.FileName);
                         this.data = this.Deserialize<T>(arrBinary);
 
-                        obj = true;
+                        obj = (this.data != null);
                     }
                     catch ( Exception ex )
                     {
@@ -140,19 +140,16 @@ namespace FentaTra
                 {
                     this.BeforeWrite();
 
-                    using (FileStream fs = new FileStream(this.FileName, FileMode.Create))
+                    try
                     {
-                        try
-                        {
-                            byte[] binary = this.Serialize(this.data);
-                            fs.Write(binary, 0, binary.Length);
-                        }
-                        catch (Exception ex)
-                        {
-                            this.ErrorMessage = ex.Message;
-                            bRet = false;
-                            WriteCounter++;
-                        }
+                        byte[] binary = this.Serialize(this.data);
+                        File.WriteAllBytes(this.FileName, binary);
+                    }
+                    catch (Exception ex)
+                    {
+                        this.ErrorMessage = ex.Message;
+                        bRet = false;
+                        WriteCounter++;
                     }
                 }
             }

@@ -348,7 +348,7 @@ namespace FentaTra
                     {
                         this.BeforeRead();
 
-                        using (FileStream fs = new FileStream(FileName, FileMode.Open))
+                        using (FileStream fs = new FileStream(FileName, FileMode.Open, FileAccess.Read))
                         {
                             try
                             {
@@ -419,15 +419,18 @@ namespace FentaTra
                     if (xmlser != null)
                     {
                         this.BeforeWrite();
-                        using (FileStream fs = new FileStream(this.FileName, FileMode.Create))
+                        using (MemoryStream ms = new MemoryStream())
                         {
                             try
                             {
-                                xmlser.Serialize(fs, this.data);
+                                xmlser.Serialize(ms, this.data);
+                                File.WriteAllBytes(this.FileName, ms.ToArray());
                             }
                             catch (Exception ex)
                             {
                                 this.ErrorMessage = ex.Message;
+                                bRet = false;
+                                WriteCounter++;
                             }
                         }
                     }

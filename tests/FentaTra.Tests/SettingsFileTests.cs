@@ -11,6 +11,7 @@ namespace FentaTra.Tests
         public string Name { get; set; } = "default";
         public SerializableColor Colour { get; set; } = new SerializableColor();
         public SsType<int> Level { get; set; } = new SsType<int>();
+        public object Extra { get; set; }
     }
 
     public class RejectingSettings : FentaTra<Sample>
@@ -85,8 +86,15 @@ namespace FentaTra.Tests
             string copy = TempFile("copy.xml");
             Assert.True(settings.Write(copy));
             FentaTra<Sample> other = new FentaTra<Sample>(TempFile("none.xml"));
-            Assert.True(other.Read(copy));
+            using (new FileStream(copy, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.True(other.Read(copy));
+            }
             Assert.Equal("changed", other.Data.Name);
+
+            settings.Data.Extra = new ValueTests();
+            Assert.False(settings.Write());
+            Assert.Equal("changed", new FentaTra<Sample>(copy).Data.Name);
         }
 
         [Fact]
@@ -165,6 +173,13 @@ namespace FentaTra.Tests
             Assert.Equal(5, read.Data.Level.Value);
 
             Assert.Equal("default", new RejectingBinarySettings(file).Data.Name);
+
+            read.Data.Extra = new ValueTests();
+            Assert.False(read.Write());
+            Assert.Equal("changed", new BinarySettings<Sample>(file).Data.Name);
+
+            File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
+            Assert.False(new BinarySettings<Sample>(file).Read());
         }
     }
 }
