@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Sys = System;
 using System.IO;
 using System.Xml.Serialization;
 using System.Xml;
@@ -9,7 +8,7 @@ using System.ComponentModel;
 
 namespace FentaTra
 {
-    public class SettingEventArgs : Sys.EventArgs
+    public class SettingEventArgs : EventArgs
     {
         public bool Flag { get; set; }
         public string Message { get; set; }
@@ -85,7 +84,7 @@ namespace FentaTra
 
         public static T ParseType<T>(XmlNode xmlNode, string tag, string key = null)
         {
-            Object obj = (T)default(T);
+            Object obj = default(T);
             try
             {
                 XmlNode node = xmlNode.SelectSingleNode(tag);
@@ -171,8 +170,7 @@ namespace FentaTra
                         {
                             if (typeof(T).IsEnum == true)
                             {
-                                T valueType = (T)Enum.Parse(typeof(T), s);
-                                ssType = new SsType<T>(bFixed, valueType);
+                                ssType = new SsType<T>(bFixed, (T)Enum.Parse(typeof(T), s));
                             }
                             else if (typeof(T).Equals(typeof(Boolean)))
                             {
@@ -363,14 +361,14 @@ namespace FentaTra
                                 }
                                 if (bRet == false)
                                 {
-                                    throw new Sys.Exception("Cannot deserialize file!");
+                                    throw new Exception("Cannot deserialize file!");
                                 }
                             }
                         }
                     }
                 }
             }
-            catch (Sys.Exception ex)
+            catch (Exception ex)
             {
                 this.ErrorMessage = ex.Message;
                 bRet = false;
@@ -435,7 +433,7 @@ namespace FentaTra
                         }
                     }
                 }
-                catch (Sys.Exception ex)
+                catch (Exception ex)
                 {
                     this.ErrorMessage = ex.Message;
                     bRet = false;
@@ -475,13 +473,9 @@ namespace FentaTra
 
                 if (xmlser != null)
                 {
-                    T dummy = (T)new T();
-
                     try
                     {
-                        dummy = (T)xmlser.Deserialize(stream);
-
-                        this.data = dummy;
+                        this.data = (T)xmlser.Deserialize(stream);
 
                         bRet = true;
                     }
