@@ -98,7 +98,7 @@ namespace FentaTra
 
         public virtual bool Read()
         {
-            bool obj = false;
+            bool bRet = false;
 
             try
             {
@@ -111,7 +111,7 @@ namespace FentaTra
                         byte[] arrBinary = System.IO.File.ReadAllBytes(this.FileName);
                         this.data = this.Deserialize<T>(arrBinary);
 
-                        obj = (this.data != null);
+                        bRet = (this.data != null);
                     }
                     catch ( Exception ex )
                     {
@@ -121,10 +121,10 @@ namespace FentaTra
             }
             catch
             {
-                obj = false;
+                bRet = false;
             }
 
-            return obj;
+            return bRet;
         }
 
         protected virtual void BeforeWrite()
