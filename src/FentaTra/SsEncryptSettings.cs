@@ -23,12 +23,11 @@ namespace FentaTra
         {
             bool bRet = false;
 
-            StreamReader reader = null;
             try
             {
                 if (File.Exists(this.FileName) == true)
                 {
-                    using (reader = new StreamReader(this.FileName))
+                    using (StreamReader reader = new StreamReader(this.FileName))
                     {
                         string entext = reader.ReadToEnd();
                         string detext = Encrypter.DecryptString(entext, SsEncryptKey);
