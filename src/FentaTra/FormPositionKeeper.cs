@@ -78,34 +78,34 @@ namespace FentaTra
 
             try
             {
-                Rectangle primarybox = new Rectangle(0, 0, 0, 0);
+                Rectangle screensbox = new Rectangle(0, 0, 0, 0);
                 foreach (Screen scr in Screen.AllScreens)
                 {
-                    if (scr.Bounds.Left < primarybox.X)
+                    if (scr.Bounds.Left < screensbox.X)
                     {
-                        primarybox.X = scr.Bounds.Left;
+                        screensbox.X = scr.Bounds.Left;
                     }
-                    if (scr.Bounds.Y < primarybox.Y)
+                    if (scr.Bounds.Y < screensbox.Y)
                     {
-                        primarybox.Y = scr.Bounds.Y;
+                        screensbox.Y = scr.Bounds.Y;
                     }
                     int width = scr.Bounds.X + scr.Bounds.Width;
-                    if (primarybox.Width < width)
+                    if (screensbox.Width < width)
                     {
-                        primarybox.Width = width;
+                        screensbox.Width = width;
                     }
                     int height = scr.Bounds.Y + scr.Bounds.Height;
-                    if (primarybox.Height < height)
+                    if (screensbox.Height < height)
                     {
-                        primarybox.Height = height;
+                        screensbox.Height = height;
                     }
                 }
                 ret = true;
 
-                ret &= ((primarybox.Y <= pos.Y) && !(pos.Y > primarybox.Height));
-                ret &= ((primarybox.X <= pos.X) && !(pos.X > primarybox.Width));
-                ret &= pos.X + size.Width <= primarybox.Width;
-                ret &= pos.Y + size.Height <= primarybox.Height;
+                ret &= ((screensbox.Y <= pos.Y) && !(pos.Y > screensbox.Height));
+                ret &= ((screensbox.X <= pos.X) && !(pos.X > screensbox.Width));
+                ret &= pos.X + size.Width <= screensbox.Width;
+                ret &= pos.Y + size.Height <= screensbox.Height;
             }
             catch
             {
@@ -124,7 +124,7 @@ namespace FentaTra
                     KeeperSettings settings = new KeeperSettings(this.getSettingFileName(form));
 
                     SecWindowPosition pos = new SecWindowPosition();
-                    pos.Position = new Point(new Size(form.Left, form.Top));
+                    pos.Position = new Point(form.Left, form.Top);
                     pos.Size = new Size(form.Width, form.Height);
 
                     settings.Data.WindowPosition = new SecWindowPosition(pos);
@@ -148,7 +148,7 @@ namespace FentaTra
 
         public SecWindowPosition(SecWindowPosition src)
         {
-            this.Position = new Point(new Size(src.Position.X, src.Position.Y));
+            this.Position = new Point(src.Position.X, src.Position.Y);
             this.Size = new Size(src.Size.Width, src.Size.Height);
         }
     }
