@@ -94,7 +94,7 @@ namespace FentaTra
 
                     if ( typeof(T).IsEnum == true )
                     {
-                        obj = (T)Enum.Parse(typeof(T), s);
+                        obj = Enum.Parse(typeof(T), s);
                     }
                     else if (typeof(T).Equals(typeof(Boolean)))
                     {
